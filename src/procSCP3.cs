@@ -55,7 +55,7 @@ public class procSCP3 : MonoBehaviour
         
         if(currentnum == 0){
             
-            SceneManager.LoadScene("ECtP1");
+            SceneManager.LoadScene("SCt_P1");
 
         }else{
             currentnum -= 1;

@@ -263,8 +263,7 @@ public class procSCtP2: MonoBehaviour
                 form.AddField("username", PlayerPrefs.GetString("username", "---"));
                 form.AddField("expcode", PlayerPrefs.GetString("expcode", "---"));
 
-                // The separator after username is ", " with a space, unlike the other fields.
-                obsdatall=obsdatall+i+","+catfilename+","+PlayerPrefs.GetString("username", "---")+", "+PlayerPrefs.GetString("expcode", "---");
+                obsdatall=obsdatall+i+","+catfilename+","+PlayerPrefs.GetString("username", "---")+","+PlayerPrefs.GetString("expcode", "---");
 
                 form.AddField("sampletime1", alldat[i, 0]);
                 form.AddField("sampletime2", alldat[i, 1]);
