@@ -116,10 +116,10 @@ public class JobTests
     {
         SignIn("Aoi");
         var scene = Scene<procSCtP1>();
-        Do("procButton 16");
+        Do("procButton 15");
         for (int i = 0; i < 49; i++)
         {
-            Assert.Equal(i / 7 <= 2 && i % 7 <= 2 ? (i + 1).ToString() : "空", scene.cbuttontxt[i].text);
+            Assert.Equal(i / 7 <= 2 && i % 7 <= 1 ? (i + 1).ToString() : "空", scene.cbuttontxt[i].text);
         }
         Do("procButton 0");
         Assert.Equal("欠", scene.cbuttontxt[0].text);
@@ -166,11 +166,14 @@ public class JobTests
     public void EndOfLesson_PostsKeptRows_StoresSummary_AndOpensSettings()
     {
         SignIn("Ren");
-        Do("slider1=1", "slider2=1", "input2=L6", "procNxtButton", "obsstart");
+        Do("slider1=1", "slider2=1", "input2=L6", "procNxtButton", "obsstart", "procButton 49");
         FramesUntil(() => Phases("L6").Any());
         Do("endslider=20");
         FramesUntil(() => player.SceneName == "SCt_P1");
-        Assert.All(Stored("SCTdat_set_Ren_" + today + ".csv"), row => Assert.StartsWith(",SCT,def,Ren,L6,", row.Substring(row.IndexOf(','))));
+        // Each kept phase row is posted again, numbered from 1.
+        string[] posted = Stored("SCTdat_set_Ren_" + today + ".csv").Select(row => row.Substring(row.IndexOf(','))).ToArray();
+        Assert.NotEmpty(posted);
+        Assert.Equal(Stored("regist_sct1.csv").Select(row => row.Substring(row.IndexOf(','))).Where(row => row.Contains(",Ren,L6,")).Take(posted.Length), posted);
         Assert.StartsWith("0,def,Ren,L6,", PlayerPrefs.GetString("obsdat"));
         Assert.Equal("L6", PlayerPrefs.GetString("obscode0"));
         Assert.StartsWith("現在のデータ取得状況（授業数：1）\nL6：", Scene<procSCtP1>().txt1.text);
