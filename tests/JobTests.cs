@@ -102,13 +102,16 @@ public class JobTests
     }
 
     [Fact]
-    public void Categories_ListedFromServer_UnknownFileGivesMessage()
+    public void Categories_ListedFromServer_UnknownFileGivesMessage_EndButtonQuits()
     {
         SignIn("Aoi");
         Assert.StartsWith("C1：発言\n", Scene<procSCtP1>().txt1.text);
         Assert.EndsWith("C12：不使用\n", Scene<procSCtP1>().txt1.text);
         Do("input3=nosuch", "procReloadButton");
         Assert.StartsWith("サーバー上にデータが存在しない", Scene<procSCtP1>().txt1.text);
+        // With no lesson done, the end button quits.
+        Do("procEndButton");
+        Assert.True(player.Ended);
     }
 
     [Fact]
@@ -156,6 +159,7 @@ public class JobTests
         player.Type("procButton 49");
         Assert.NotEqual(Color.white, scene.cbuttons[0].image.color);
         FramesUntil(() => Phases("L5").Any());
+        Assert.EndsWith("授業コード：L5", scene.mes1.text);
         string[] row = Phases("L5").First();
         // After the 11 fields before them, seats 1, 2, 8, 9, then behaviours 1, 2 and 9 ("x").
         Assert.Equal(new[] { "1", "N", "A", "0", "1", "0", "N" }, new[] { 11, 12, 18, 19, 60, 61, 68 }.Select(i => row[i]));
