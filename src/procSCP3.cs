@@ -20,6 +20,7 @@ public class procSCP3 : MonoBehaviour
     
     private string[] obstext1 =  new string[10];
     int obsclassnum,currentnum;
+    bool posting;//送信中は送信を二重に始めない
 
 
     // Use this for initialization
@@ -79,7 +80,8 @@ public class procSCP3 : MonoBehaviour
         // lookups fall back to "-" and the array index overflows past 9.
         if(currentnum == (obsclassnum-1)){
               
-            StartCoroutine("HTTP_Post");    
+            if (!posting) StartCoroutine("HTTP_Post");    
+            posting = true;
 
         }else{
             currentnum += 1;
@@ -122,7 +124,7 @@ public class procSCP3 : MonoBehaviour
             // newline in a note will split that row.
             obstxtdatall = obstxtdatall + "" + PlayerPrefs.GetString("mode", "---") + "," + PlayerPrefs.GetString("username", "---") + "," + PlayerPrefs.GetString("obscode" + i, "-") + "," + obstext1[i] + "\n";
 
-            UnityWebRequest www = UnityWebRequest.Post(url, got);
+            using UnityWebRequest www = UnityWebRequest.Post(url, got);
            
             yield return www.SendWebRequest();
 

@@ -71,7 +71,6 @@ public class procSCP4 : MonoBehaviour
             url2 = "backup_" + mode + "dat_set_" + PlayerPrefs.GetString("username", "-") + "_" + nowdate + ".csv";
               
             url = url1 + url2;
-            StartCoroutine(DownloadCSVFile(url));
         }
         if(phase == 1){
             
@@ -87,7 +86,6 @@ public class procSCP4 : MonoBehaviour
             url2 = "backup_" + mode + "dat_text_" + PlayerPrefs.GetString("username", "-") + "_" + nowdate + ".csv";
               
             url = url1 + url2;
-            StartCoroutine(DownloadCSVFile(url));
         }
 
 
@@ -135,7 +133,7 @@ public class procSCP4 : MonoBehaviour
 
             if(www.result != UnityWebRequest.Result.Success)
             {
-                txt1.text = "サーバー上に" + url2 + "というファイルが保存されていません。\nデータ送信時の通信環境に問題が生じていたと考えられます。\n通信環境を確認の上，下記再送信ボタンを押して下さい。";
+                txt1.text = "サーバー上に" + url.Substring(url.LastIndexOf('/') + 1) + "というファイルが保存されていません。\nデータ送信時の通信環境に問題が生じていたと考えられます。\n通信環境を確認の上，下記再送信ボタンを押して下さい。";
                 Debug.Log(www.error);
             }
             else
@@ -162,7 +160,7 @@ public class procSCP4 : MonoBehaviour
         got.AddField("username", username);
         got.AddField("filename", filename);
         got.AddField("dat", senddat);//2020.3.23 実験日時を含めて一度に送信する
-        UnityWebRequest www = UnityWebRequest.Post(url, got);
+        using UnityWebRequest www = UnityWebRequest.Post(url, got);
            
         yield return www.SendWebRequest();
 
@@ -176,7 +174,7 @@ public class procSCP4 : MonoBehaviour
             Debug.Log("POST process complete!:" + gotstr);
 
         }
-       
+        StartCoroutine(DownloadCSVFile(this.url)); //送信終了後に，送信したファイルをダウンロードして表示する
     }
 
 }

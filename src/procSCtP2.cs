@@ -142,8 +142,9 @@ public class procSCtP2: MonoBehaviour
             
             // Marks are sent only when the cycle wraps to 0, which is the start of a watch phase.
             // The check runs once per whole-second change of Time.time, so a second of ct that
-            // gets skipped also skips that phase's send.
-            if (ct%(interval1+interval2)==0 && swst)
+            // gets skipped also skips that phase's send. Once the final upload has started, no
+            // phase is sent.
+            if (ct%(interval1+interval2)==0 && swst && !postmode)
             {
                 //データ送信動作
                 for (int i=0; i<49; i++)
@@ -177,8 +178,8 @@ public class procSCtP2: MonoBehaviour
                 mes2.text=(4-endct).ToString();
                 // The counter only moves on frames where the whole-second value of Time.time
                 // changes, so the slider has to stay at 20 through four such ticks (endct 1 to 4)
-                // before the final upload starts. Moving it away resets endct to 0.
-                if (endct>3){
+                // before the final upload starts, once. Moving it away resets endct to 0.
+                if (endct>3 && !postmode){
                     postmode=true;
                     StartCoroutine("HTTP_Post");
                 }
@@ -289,7 +290,7 @@ public class procSCtP2: MonoBehaviour
                 }
                 obsdatall=obsdatall+"\n";
 
-                UnityWebRequest www = UnityWebRequest.Post(url, form);
+                using UnityWebRequest www = UnityWebRequest.Post(url, form);
                 yield return www.SendWebRequest();
                 // A failed POST is only logged. The loop continues and the local summary is saved
                 // anyway.
@@ -372,7 +373,7 @@ public class procSCtP2: MonoBehaviour
                 }
             }
 
-            UnityWebRequest www = UnityWebRequest.Post(url, form);
+            using UnityWebRequest www = UnityWebRequest.Post(url, form);
             yield return www.SendWebRequest();
             if (www.isNetworkError || www.isHttpError){
                 Debug.Log(www.error);

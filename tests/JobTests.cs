@@ -109,6 +109,10 @@ public class JobTests
         Assert.EndsWith("C12：不使用\n", Scene<procSCtP1>().txt1.text);
         Do("input3=nosuch", "procReloadButton");
         Assert.StartsWith("サーバー上にデータが存在しない", Scene<procSCtP1>().txt1.text);
+        // A file of fewer than twelve lines leaves the rest unused.
+        File.WriteAllText(Path.Combine(data, "short.csv"), "発言\n挙手");
+        Do("input3=short", "procReloadButton");
+        Assert.Equal("C1：発言\nC2：挙手\n" + string.Concat(Enumerable.Range(3, 10).Select(i => "C" + i + "：不使用\n")), Scene<procSCtP1>().txt1.text);
         // With no lesson done, the end button quits.
         Do("procEndButton");
         Assert.True(player.Ended);
@@ -170,10 +174,15 @@ public class JobTests
     public void EndOfLesson_PostsKeptRows_StoresSummary_AndOpensSettings()
     {
         SignIn("Ren");
-        Do("slider1=1", "slider2=1", "input2=L6", "procNxtButton", "obsstart", "procButton 49");
+        Do("slider1=2", "slider2=1", "input2=L6", "procNxtButton", "obsstart", "procButton 49");
         FramesUntil(() => Phases("L6").Any());
         Do("endslider=20");
-        FramesUntil(() => player.SceneName == "SCt_P1");
+        // Held at 20 through frames more than a second apart, the kept rows are still posted once.
+        for (int i = 0; i < 15 && player.SceneName != "SCt_P1"; i++)
+        {
+            Thread.Sleep(1100);
+            player.Frame();
+        }
         // Each kept phase row is posted again, numbered from 1.
         string[] posted = Stored("SCTdat_set_Ren_" + today + ".csv").Select(row => row.Substring(row.IndexOf(','))).ToArray();
         Assert.NotEmpty(posted);
@@ -197,6 +206,8 @@ public class JobTests
         Assert.Equal("first note", scene.input1.text);
         Do("procNextBtn");
         Assert.Equal("second note", scene.input1.text);
+        // Pressed again while the notes are being posted, it posts them once.
+        player.Type("procNextBtn");
         Do("procNextBtn");
         Assert.Equal("SC_P4", player.SceneName);
         Assert.Equal(new[] { "SCT,Mio,L1,first note", "SCT,Mio,L2,second note" }, Stored("SCTdat_text_Mio_" + today + ".csv"));
