@@ -278,12 +278,12 @@ public class procSCtP1 : MonoBehaviour
                 //改行をLFに統一して分割する（Windows10改行はCRLF,Macとの互換でLF）
                 string csvtmp = csvContents.Replace("\r\n", "\n");
                 obscat = csvtmp.Split('\n');
-                if (obscat.Length < 12) Array.Resize(ref obscat, 12); //12行に満たないファイルでは，足りないカテゴリを不使用(x)とする
+                if (obscat.Length < 12) Array.Resize(ref obscat, 12); //12行に満たないファイルでは，足りない行と空行を不使用(x)とする
                 
                 txt1.text = "";
                 for (int i = 0; i < 12; i++)
                 {
-                    if (obscat[i] == null) obscat[i] = "x";
+                    if (string.IsNullOrEmpty(obscat[i])) obscat[i] = "x";
                     PlayerPrefs.SetString("obscat" + i, obscat[i]);
                     
                     if(obscat[i] == "x"){

@@ -110,7 +110,7 @@ public class JobTests
         Do("input3=nosuch", "procReloadButton");
         Assert.StartsWith("サーバー上にデータが存在しない", Scene<procSCtP1>().txt1.text);
         // A file of fewer than twelve lines leaves the rest unused.
-        File.WriteAllText(Path.Combine(data, "short.csv"), "発言\n挙手");
+        File.WriteAllText(Path.Combine(data, "short.csv"), "発言\n挙手\n");
         Do("input3=short", "procReloadButton");
         Assert.Equal("C1：発言\nC2：挙手\n" + string.Concat(Enumerable.Range(3, 10).Select(i => "C" + i + "：不使用\n")), Scene<procSCtP1>().txt1.text);
         // With no lesson done, the end button quits.
