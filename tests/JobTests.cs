@@ -58,13 +58,13 @@ public class JobTests
         }
     }
 
-    // Runs frames in real time until the condition holds, for ten seconds at most.
-    void FramesUntil(Func<bool> condition)
+    // Runs frames in real time, frameTime ms apart, until the condition holds, for 300 frames at most.
+    void FramesUntil(Func<bool> condition, int frameTime = 33)
     {
         for (int i = 0; i < 300 && !condition(); i++)
         {
             player.Frame();
-            Thread.Sleep(33);
+            Thread.Sleep(frameTime);
         }
     }
 
@@ -178,11 +178,7 @@ public class JobTests
         FramesUntil(() => Phases("L6").Any());
         Do("endslider=20");
         // Held at 20 through frames more than a second apart, the kept rows are still posted once.
-        for (int i = 0; i < 15 && player.SceneName != "SCt_P1"; i++)
-        {
-            Thread.Sleep(1100);
-            player.Frame();
-        }
+        FramesUntil(() => player.SceneName == "SCt_P1", 1100);
         // Each kept phase row is posted again, numbered from 1.
         string[] posted = Stored("SCTdat_set_Ren_" + today + ".csv").Select(row => row.Substring(row.IndexOf(','))).ToArray();
         Assert.NotEmpty(posted);
