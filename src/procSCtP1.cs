@@ -45,13 +45,9 @@ public class procSCtP1 : MonoBehaviour
         blue = new Color(0.8f, 0.8f, 1.0f, 1.0f);
         
         //前回までの設定を引き継ぐ。
-        int inttmp = 20;
-        int inttmp2 = 10;
-        inttmp = PlayerPrefs.GetInt("interval1", 20);       
-        slider1.value = inttmp;
+        slider1.value = PlayerPrefs.GetInt("interval1", 20);
         
-        inttmp2 = PlayerPrefs.GetInt("interval2", 10);       
-        slider2.value = inttmp2;
+        slider2.value = PlayerPrefs.GetInt("interval2", 10);
 
         //前回までの設定を引き継ぐ。
         username = PlayerPrefs.GetString("username", "-");
