@@ -54,12 +54,12 @@ public class procSCP0 : MonoBehaviour
     {
         Debug.Log("URL:" + url);
 
-        WWWForm got = new WWWForm();
+        WWWForm form = new WWWForm();
         // Only the access time is sent; the name is saved after the server replies, so an
         // unreachable server keeps the observer on this screen.
-        got.AddField("access", dt.ToString());
+        form.AddField("access", dt.ToString());
 
-        using (UnityWebRequest www = UnityWebRequest.Post(url, got))
+        using (UnityWebRequest www = UnityWebRequest.Post(url, form))
         {
             yield return www.SendWebRequest();
             

@@ -114,17 +114,17 @@ public class procSCP3 : MonoBehaviour
             
             Debug.Log("URL:" + url);
 
-            WWWForm got = new WWWForm();
-            got.AddField("mode", PlayerPrefs.GetString("mode", "---"));
-            got.AddField("username", PlayerPrefs.GetString("username", "---"));
-            got.AddField("expcode", PlayerPrefs.GetString("obscode" + i, "-"));  //2020.3.23 授業番号別の授業コード
-            got.AddField("obstext1", obstext1[i]);  
+            WWWForm form = new WWWForm();
+            form.AddField("mode", PlayerPrefs.GetString("mode", "---"));
+            form.AddField("username", PlayerPrefs.GetString("username", "---"));
+            form.AddField("expcode", PlayerPrefs.GetString("obscode" + i, "-"));  //2020.3.23 授業番号別の授業コード
+            form.AddField("obstext1", obstext1[i]);  
 
             // Builds the same rows as CSV lines so the next scene can resend them; a comma or
             // newline in a note will split that row.
             obstxtdatall = obstxtdatall + "" + PlayerPrefs.GetString("mode", "---") + "," + PlayerPrefs.GetString("username", "---") + "," + PlayerPrefs.GetString("obscode" + i, "-") + "," + obstext1[i] + "\n";
 
-            using UnityWebRequest www = UnityWebRequest.Post(url, got);
+            using UnityWebRequest www = UnityWebRequest.Post(url, form);
            
             yield return www.SendWebRequest();
 

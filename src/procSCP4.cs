@@ -155,12 +155,12 @@ public class procSCP4 : MonoBehaviour
             
         Debug.Log("URL:" + url);
 
-        WWWForm got = new WWWForm();
-        got.AddField("usercat", PlayerPrefs.GetString("usercat", "---"));
-        got.AddField("username", username);
-        got.AddField("filename", filename);
-        got.AddField("dat", senddat);//2020.3.23 実験日時を含めて一度に送信する
-        using UnityWebRequest www = UnityWebRequest.Post(url, got);
+        WWWForm form = new WWWForm();
+        form.AddField("usercat", PlayerPrefs.GetString("usercat", "---"));
+        form.AddField("username", username);
+        form.AddField("filename", filename);
+        form.AddField("dat", senddat);//2020.3.23 実験日時を含めて一度に送信する
+        using UnityWebRequest www = UnityWebRequest.Post(url, form);
            
         yield return www.SendWebRequest();
 
