@@ -122,7 +122,7 @@ public class procSCP3 : MonoBehaviour
 
             // Builds the same rows as CSV lines so the next scene can resend them; a comma or
             // newline in a note will split that row.
-            obstxtdatall = obstxtdatall + "" + PlayerPrefs.GetString("mode", "---") + "," + PlayerPrefs.GetString("username", "---") + "," + PlayerPrefs.GetString("obscode" + i, "-") + "," + obstext1[i] + "\n";
+            obstxtdatall = obstxtdatall + PlayerPrefs.GetString("mode", "---") + "," + PlayerPrefs.GetString("username", "---") + "," + PlayerPrefs.GetString("obscode" + i, "-") + "," + obstext1[i] + "\n";
 
             using UnityWebRequest www = UnityWebRequest.Post(url, form);
            
